@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace ModoEnergia
 {
-    public sealed class Ventana : Form
+    public sealed partial class Ventana : Form
     {
         /// <summary>
         /// Returns an HRESULT; zero means success, which drives the fallback in OnHandleCreated.
