@@ -140,8 +140,8 @@ namespace ModoEnergia
             _btnAjustes = R(338, 26, 20, 20);
 
             // Adds a 22-unit bottom margin, e.g. four modes give 182 + 4 × 46 + 22 = 388 units,
-            // 388 pixels at 96 DPI.
-            float alto = ALTO_LISTA + _visibles.Count * FILA + 22f;
+            // 388 pixels at 96 DPI; an empty list keeps one row for its "No hay modos" line.
+            float alto = ALTO_LISTA + Math.Max(_visibles.Count, 1) * FILA + 22f;
             // Truncates to whole pixels, so fractional scaled sizes round down.
             ClientSize = new Size((int)(ANCHO * _S), (int)(alto * _S));
         }
