@@ -121,11 +121,11 @@ namespace ModoEnergia
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            int claro = 1;
+            int oscuro = 1;
             // Tries attribute 20 first and falls back to 19 when the call reports failure, so both
             // attribute ids are attempted for the dark title bar.
-            if (DwmSetWindowAttribute(Handle, 20, ref claro, 4) != 0)
-                DwmSetWindowAttribute(Handle, 19, ref claro, 4);
+            if (DwmSetWindowAttribute(Handle, 20, ref oscuro, 4) != 0)
+                DwmSetWindowAttribute(Handle, 19, ref oscuro, 4);
         }
 
         private void Recalcular()
