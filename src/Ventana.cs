@@ -193,9 +193,9 @@ namespace ModoEnergia
                 float x0 = a.X + 1f * _S, x1 = a.Right - 1f * _S;
                 // The three knobs sit at 32, 66 and 44 percent of the line width to draw a slider
                 // icon.
-                float xs = x0 + (x1 - x0) * 0.32f;
-                float xu = x0 + (x1 - x0) * 0.66f;
-                float xd = x0 + (x1 - x0) * 0.44f;
+                float xp1 = x0 + (x1 - x0) * 0.32f;
+                float xp2 = x0 + (x1 - x0) * 0.66f;
+                float xp3 = x0 + (x1 - x0) * 0.44f;
                 float yl1 = a.Y + 4f * _S, yl2 = a.Y + a.Height / 2f, yl3 = a.Bottom - 4f * _S;
 
                 g.DrawLine(pl, x0, yl1, x1, yl1);
@@ -205,9 +205,9 @@ namespace ModoEnergia
                 using (SolidBrush br = new SolidBrush(color))
                 {
                     float r = 3.6f * _S;
-                    g.FillEllipse(br, xs - r / 2, yl1 - r / 2, r, r);
-                    g.FillEllipse(br, xu - r / 2, yl2 - r / 2, r, r);
-                    g.FillEllipse(br, xd - r / 2, yl3 - r / 2, r, r);
+                    g.FillEllipse(br, xp1 - r / 2, yl1 - r / 2, r, r);
+                    g.FillEllipse(br, xp2 - r / 2, yl2 - r / 2, r, r);
+                    g.FillEllipse(br, xp3 - r / 2, yl3 - r / 2, r, r);
                 }
             }
         }
