@@ -88,7 +88,7 @@ namespace ModoEnergia
 
             KeyPreview = true;
             // Provisional size; Recalcular replaces it once the mode count is known.
-            ClientSize = new Size(380, 340);
+            ClientSize = new Size((int)ANCHO, 340);
 
             _refresco.Interval = 5000;
             _refresco.Tick += (s, e) => { LeerEstado(); Invalidate(); };
