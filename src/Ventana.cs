@@ -46,11 +46,11 @@ namespace ModoEnergia
 
         private readonly System.Windows.Forms.Timer _refresco = new System.Windows.Forms.Timer();
 
-        private static readonly Color Fondo = Color.FromArgb(21, 23, 29);
-        private static readonly Color Texto = Color.FromArgb(232, 234, 240);
+        internal static readonly Color Fondo = Color.FromArgb(21, 23, 29);
+        internal static readonly Color Texto = Color.FromArgb(232, 234, 240);
         private static readonly Color Tenue = Color.FromArgb(138, 144, 160);
         private static readonly Color Linea = Color.FromArgb(38, 42, 52);
-        private static readonly Color Hover = Color.FromArgb(30, 33, 41);
+        internal static readonly Color Hover = Color.FromArgb(30, 33, 41);
 
         /// <summary>
         /// Scales a 96-DPI rectangle, e.g. at _S = 1.25 R(0, 182, 380, 46) becomes (0, 227.5, 475,

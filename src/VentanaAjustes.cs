@@ -30,8 +30,8 @@ namespace ModoEnergia
             MinimizeBox = false;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;
-            BackColor = Color.FromArgb(21, 23, 29);
-            ForeColor = Color.FromArgb(232, 234, 240);
+            BackColor = Ventana.Fondo;
+            ForeColor = Ventana.Texto;
             ClientSize = new Size(360, 262);
 
             _lista.SetBounds(12, 12, 336, 160);
@@ -50,7 +50,7 @@ namespace ModoEnergia
 
             foreach (Control c in Controls)
             {
-                c.BackColor = Color.FromArgb(30, 33, 41);
+                c.BackColor = Ventana.Hover;
                 c.ForeColor = ForeColor;
                 if (c is Button) ((Button)c).FlatStyle = FlatStyle.Flat;
             }
