@@ -52,7 +52,7 @@ namespace ModoEnergia
             {
                 c.BackColor = Ventana.Hover;
                 c.ForeColor = ForeColor;
-                if (c is Button) ((Button)c).FlatStyle = FlatStyle.Flat;
+                if (c is Button b) b.FlatStyle = FlatStyle.Flat;
             }
             _color.BackColor = _elegido;
 
